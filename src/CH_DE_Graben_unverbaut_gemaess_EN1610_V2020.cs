@@ -169,9 +169,10 @@ namespace Subassembly
                 CompilerResults newAssemblyResult = codeProvider.CompileAssemblyFromSource(cp, sourceCodes);
                 if (newAssemblyResult.Errors.HasErrors)
                 {
-                    // The message joins the error collection's ToString, not the text of each
-                    // individual error.
-                    throw new System.ApplicationException("Failed to compile assembly from source!" + newAssemblyResult.Errors.ToString());
+                    string errors = "";
+                    foreach (CompilerError error in newAssemblyResult.Errors)
+                        errors += Environment.NewLine + error.ToString();
+                    throw new System.ApplicationException("Failed to compile assembly from source!" + errors);
                 }
             }
 

@@ -93,6 +93,7 @@ public class ProxyTests : IDisposable
         run = RunHost();
         Assert.NotEqual(0, run.Exit);
         Assert.Contains("Failed to compile assembly from source!", run.Error);
+        Assert.Contains("error CS1525", run.Error);
         Assert.False(File.Exists(libraryFile));
     }
 
