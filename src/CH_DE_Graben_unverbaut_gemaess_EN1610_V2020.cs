@@ -116,8 +116,8 @@ namespace Subassembly
         /// <param name="dllFile"></param>
         static private void InitializeMethods(string dllFile)
         {
-            // Any load, lookup or construction failure is swallowed, leaving the method fields or
-            // the instance null; the proxy methods below then throw when invoked.
+            // A load, lookup or construction failure is thrown on with its cause; a method that is
+            // merely absent leaves its field null, and only that proxy method then throws.
             try
             {
                 // LoadFrom keeps the file locked for the life of the process, so a later rebuild
@@ -143,9 +143,9 @@ namespace Subassembly
                 _subassemblyProxy = Activator.CreateInstance(subassemblyType);
 
             }
-            catch (System.Exception )
+            catch (System.Exception e)
             {
-                // ignore when failed to load from dll
+                throw new System.ApplicationException("Failed to load proxy DLL " + dllFile, e);
             }
         }
 
