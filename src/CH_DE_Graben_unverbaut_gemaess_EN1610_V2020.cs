@@ -56,8 +56,8 @@ namespace Subassembly
             // host executable; the two folders can differ.
             string proxyDLLFile = Path.Combine(currentAssemblyFolder, "588c0ec4a6db4cc38ca980d63af68026_Proxy.dll");
 
-            string assemblyFolder = Path.GetDirectoryName(Application.ExecutablePath);
-            string templateFile = Path.Combine(assemblyFolder, "ProxyDllTemplate.tpl");
+            string executableFolder = Path.GetDirectoryName(Application.ExecutablePath);
+            string templateFile = Path.Combine(executableFolder, "ProxyDllTemplate.tpl");
             bool needRecreate = false;
             // Only a missing library or a template newer than the library triggers a rebuild.
             if (!File.Exists(proxyDLLFile))
