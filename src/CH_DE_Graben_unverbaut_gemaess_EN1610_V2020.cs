@@ -91,13 +91,10 @@ namespace Subassembly
                 allCodes = allCodes.Replace("%Version_Proxy%", "13.0.613.0");
 
                 // Bare file names are resolved by the compiler against the framework directories.
-                string searchAssembly1 = "System.Windows.Forms.dll";
-                string searchAssembly2 = "Microsoft.CSharp.dll";
-                string searchAssembly3 = "System.dll";
                 string[] assemblies = {
-                        searchAssembly1,
-                        searchAssembly2,
-                        searchAssembly3
+                        "System.Windows.Forms.dll",
+                        "Microsoft.CSharp.dll",
+                        "System.dll"
                     };
                 // The old library is removed before compiling. If compilation then fails, no
                 // library is left, and the next run tries to build it again.
